@@ -113,7 +113,7 @@ namespace Wallpaper_Animator
             JSON.JSON.Save(dict, path);
         }
 
-        public static Dictionary<string, object> readJsonFile(string path)
+        public static Dictionary<string, dynamic> readJsonFile(string path)
         {
             if(!File.Exists(path))
             {

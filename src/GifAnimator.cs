@@ -25,10 +25,9 @@ namespace Wallpaper_Animator
         private float delay;
 
         /// <summary>
-        /// The timer is static, so creating a new animator replaces the timer of the one before it,
-        /// and Dispose stops whichever timer was made last.
+        /// Each animator has its own timer, so Dispose stops only this animator's frames.
         /// </summary>
-        private static System.Timers.Timer t;
+        private System.Timers.Timer t;
 
         public GifAnimator(string pathToGifFile, System.Windows.Controls.Image imageRef,bool startAnimationAsap = true)
         {

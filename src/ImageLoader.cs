@@ -98,10 +98,9 @@ namespace Wallpaper_Animator
         private static void LoadImageAsync(Grid grid, string imagePath, int index)
         {
             Image image = grid.Children[index] as Image;
-            // An empty path ends the whole load, not just this image.
+            // An empty path leaves only this image blank; the load goes on with the next one.
             if (imagePath == "")
             {
-                Stop();
                 return;
             }
             if (!File.Exists(imagePath))

@@ -227,6 +227,15 @@ namespace Wallpaper_Animator
                     }
 
                     Preview.Source = Overview.loadImageBitmap(MainWindow.rootFolder + "\\src\\PlaylistSymbol.png");
+                    // The former preview's animation or video would cover the symbol, so both are
+                    // stopped as in SelectProjectEvent.
+                    if (animator != null)
+                    {
+                        animator.Dispose();
+                        animator = null;
+                    }
+                    media.Stop();
+                    media.Opacity = 0;
 
                     isPlaylist = true;
                     ProjectButton.Background = new SolidColorBrush(Color.FromRgb(48, 48, 48));

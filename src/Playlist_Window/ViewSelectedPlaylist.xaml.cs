@@ -63,7 +63,7 @@ namespace Wallpaper_Animator.Playlist_Window
         {
             if (!File.Exists(MainWindow.rootFolder + path + "\\config.json"))
             {
-                User32Dll.error("Some Project couldnt be found. Please add it again");
+                User32Dll.error("Some Project couldnt be found. Please add it again", false);
             }
             else
             {
@@ -115,11 +115,11 @@ namespace Wallpaper_Animator.Playlist_Window
         {
             if (playlistName.Text == "")
             {
-                User32Dll.error("Please specify a name");
+                User32Dll.error("Please specify a name", false);
             }
             else if (ContentPanel.Children.Count < 2)
             {
-                User32Dll.error("Please add atleast 1 Project to your playlist");
+                User32Dll.error("Please add atleast 1 Project to your playlist", false);
             }
             else
             {

@@ -1,0 +1,7 @@
+namespace Wallpaper_Animator
+{
+    public static class PkgImageExtractor
+    {
+        public static MainWindow mainWindow;
+    }
+}
