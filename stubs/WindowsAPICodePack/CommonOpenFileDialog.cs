@@ -34,7 +34,8 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         public string ToFilterString()
         {
             string patterns = string.Join(";", ExtensionList.Split(',', ';').Select(extension => "*." + extension.Trim().TrimStart('*', '.')));
-            return DisplayName + "|" + patterns;
+            // A blank display name shows the patterns instead of an empty entry.
+            return (DisplayName == "" ? patterns : DisplayName) + "|" + patterns;
         }
     }
 
