@@ -121,7 +121,6 @@ namespace JSON
             }
             while (true)
             {
-                skipWhitespace(content, ref position);
                 string key = readString(content, ref position);
                 expect(content, ref position, ':');
                 dict[key] = readValue(content, ref position);
