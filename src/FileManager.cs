@@ -143,9 +143,9 @@ namespace Wallpaper_Animator
             if (!checkForFile(path))
                 return false;
 
-            string extension = Path.GetExtension(path);
+            string extension = Path.GetExtension(path).ToLowerInvariant();
 
-            // The match is case sensitive, so an extension such as ".PNG" is rejected.
+            // The extension is compared in lower case, so ".PNG" is accepted as ".png".
             switch (extension)
             {
                 case ".png":

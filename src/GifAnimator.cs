@@ -124,8 +124,8 @@ namespace Wallpaper_Animator
 
             t = new System.Timers.Timer();
             t.Elapsed+=new System.Timers.ElapsedEventHandler(animate);
-            // A GIF with a delay of 0 gives an interval of 0, which Timer does not accept.
-            t.Interval = delay;
+            // Timer does not accept an interval of 0, so a GIF with a delay of 0 is played at 100 ms a frame.
+            t.Interval = delay > 0 ? delay : 100;
             t.Start();
 
         }

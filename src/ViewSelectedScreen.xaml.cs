@@ -223,7 +223,7 @@ namespace Wallpaper_Animator
 
                     if (playlist["Projects"]["Length"] < 1)
                     {
-                        new Exception("Not enough projects");
+                        throw new Exception("Not enough projects");
                     }
 
                     Preview.Source = Overview.loadImageBitmap(MainWindow.rootFolder + "\\src\\PlaylistSymbol.png");
