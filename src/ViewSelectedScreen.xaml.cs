@@ -215,16 +215,16 @@ namespace Wallpaper_Animator
                 try
                 {
                     var playlist = FileManager.readJsonFile(dialog.FileName);
-                    // Unlike a project, a playlist is stored by its full file path.
-                    selectedProject = dialog.FileName;
-                    // A missing "Name" or "Projects" key, or an unreadable file, ends up in the
-                    // catch below and nothing is saved.
-                    RelatedFile.Text = FileManager.getRelativePath(playlist["Name"]);
-
                     if (playlist["Projects"]["Length"] < 1)
                     {
                         throw new Exception("Not enough projects");
                     }
+
+                    // A missing "Name" or "Projects" key, or an unreadable file, ends up in the
+                    // catch below and nothing is saved.
+                    RelatedFile.Text = FileManager.getRelativePath(playlist["Name"]);
+                    // Unlike a project, a playlist is stored by its full file path.
+                    selectedProject = dialog.FileName;
 
                     Preview.Source = Overview.loadImageBitmap(MainWindow.rootFolder + "\\src\\PlaylistSymbol.png");
                     // The former preview's animation or video would cover the symbol, so both are
