@@ -36,9 +36,9 @@ namespace Wallpaper_Animator
             // Overview.imageX must not exceed the 800-pixel width. Otherwise imagesPerRow becomes
             // 0 and the later division and modulo by it fail.
             imagesPerRow = (int) Math.Floor(DisplayPreview.Width / Overview.imageX);
-            // Each row is a tile plus 50 pixels for the caption. For example, 5 displays at 4 per
-            // row give 2 rows.
-            DisplayPreview.Height = Math.Ceiling((double)DisplayInfo.numberOfDisplays / imagesPerRow) * (Overview.imageY + 50);
+            // Each row is a tile plus 50 pixels for the caption, and the update tile after the
+            // displays is counted too. For example, 4 displays at 4 per row give 2 rows.
+            DisplayPreview.Height = Math.Ceiling((double)(DisplayInfo.numberOfDisplays + 1) / imagesPerRow) * (Overview.imageY + 50);
             numberOfRows = (int)Math.Floor(DisplayPreview.Height / Overview.imageY);
 
             // numberOfRows is derived from imageY alone, so the grid can get more rows than tiles
@@ -284,7 +284,8 @@ namespace Wallpaper_Animator
         private void Update(object sender, RoutedEventArgs e)
         {
             // Stop, start and both sleeps run on the UI thread, so the window is blocked for about
-            // 1.2 seconds. Setting the wait cursor directly shows this while it happens.
+            // 1.2 seconds. Setting the wait cursor directly shows this while it happens, and clearing
+            // it gives each control its own cursor back.
             Mouse.OverrideCursor = Cursors.Wait;
             Settings.Stop();
             // The short pause comes between stopping and starting the engine. The longer one comes
@@ -292,7 +293,7 @@ namespace Wallpaper_Animator
             System.Threading.Thread.Sleep(200);
             Settings.Start();
             System.Threading.Thread.Sleep(1000);
-            Mouse.OverrideCursor = Cursors.Arrow;
+            Mouse.OverrideCursor = null;
         }
     }
 }

@@ -60,10 +60,13 @@ namespace Wallpaper_Animator
 
         /// <summary>
         /// This runs on a timer thread, so the frame is picked here and the Image source is set
-        /// through its dispatcher.
+        /// through its dispatcher. A tick that comes while the last frame is still being drawn is
+        /// skipped, so two pool threads never step the same image at once.
         /// </summary>
         private void animate(object sender, EventArgs e)
         {
+            if (!Monitor.TryEnter(gifImg))
+                return;
             try
             {
                 if (frameCount == 0)
@@ -98,6 +101,10 @@ namespace Wallpaper_Animator
                 Console.WriteLine(ex.Message);
                 Dispose();
             }
+            finally
+            {
+                Monitor.Exit(gifImg);
+            }
 
         }
 
@@ -121,7 +128,8 @@ namespace Wallpaper_Animator
 
         public void startAnimationThread()
         {
-
+            // A timer from an earlier start is disposed, so it can't keep running unreachable.
+            t?.Dispose();
             t = new System.Timers.Timer();
             t.Elapsed+=new System.Timers.ElapsedEventHandler(animate);
             // Timer does not accept an interval of 0, so a GIF with a delay of 0 is played at 100 ms a frame.
@@ -132,7 +140,8 @@ namespace Wallpaper_Animator
 
         public void Dispose()
         {
-            t.Stop();
+            // Disposing the timer also stops it; an animator made without auto-start has none.
+            t?.Dispose();
             gifImg.Dispose();
         }
     }

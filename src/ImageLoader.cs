@@ -21,20 +21,22 @@ namespace Wallpaper_Animator
         private static int counter;
 
         /// <summary>
-        /// Child count captured at start; a different count later means the grid was rebuilt and
-        /// loading restarts.
+        /// Child count captured at start; a different count later means the grid was rebuilt, and
+        /// loading restarts with the new count.
         /// </summary>
         public static int numberOfChildren;
         public static int imagesPerRow;
 
         public static void Start(Grid _grid, string[] _paths, int _imagesPerRow)
         {
-            // A new start replaces any running load, so the old timer is stopped first.
+            // A new start replaces any running load, so the old timer is stopped first and the
+            // new load begins at the first path.
             if (timer != null)
             {
                 timer.Stop();
                 System.Threading.Thread.Sleep(100);
             }
+            counter = 0;
 
             grid = _grid;
             // The grid is expected to hold three children per path, with the image at index
@@ -42,6 +44,9 @@ namespace Wallpaper_Animator
             numberOfChildren = grid.Children.Count;
             paths = _paths;
             imagesPerRow = _imagesPerRow;
+            // With no paths there is nothing to load, so no timer is started.
+            if (paths.Length == 0)
+                return;
 
             timer = new DispatcherTimer();
             timer.Interval = TimeSpan.FromMilliseconds(50);
@@ -60,11 +65,12 @@ namespace Wallpaper_Animator
             {
                 for (int i = 0; i < imagesPerRow; i++)
                 {
-                    // Restarts from the first image when the grid or the path list no longer holds
-                    // three children per path.
+                    // Restarts from the first image with the grid's new count when the grid
+                    // changed; stops when the path list no longer holds three children per path.
                     if (grid.Children.Count != numberOfChildren || paths.Length != numberOfChildren / 3)
                     {
-                        Stop(restart: true);
+                        numberOfChildren = grid.Children.Count;
+                        Stop(restart: paths.Length == numberOfChildren / 3);
                         return;
                     }
 
@@ -75,8 +81,9 @@ namespace Wallpaper_Animator
                     }
                     else
                     {
-                        // The counter does not advance here, so the same slot is checked again on
-                        // every later pass.
+                        // The slot is skipped before the error is shown, so the load goes on with
+                        // the next one.
+                        counter++;
                         User32Dll.error("Preview image could not be loaded", endProgram: false);
                     }
 
@@ -121,6 +128,10 @@ namespace Wallpaper_Animator
                 {
                     Button dragButton = grid.Children[index + 2] as Button;
                     dragButton.DataContext = new object[] { imagePath, index };
+                    // A restarted load loads the same button again, so the handlers are removed
+                    // first and never run twice.
+                    dragButton.MouseEnter -= AnimatePreview;
+                    dragButton.MouseLeave -= StopAnimatedPreview;
                     dragButton.MouseEnter += AnimatePreview;
                     dragButton.MouseLeave += StopAnimatedPreview;
                 }

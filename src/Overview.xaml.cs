@@ -389,6 +389,9 @@ namespace Wallpaper_Animator
         public static void OpenInExplorer(object sender, RoutedEventArgs e)
         {
             Button button = sender as Button;
+            // An empty folder has no preview path and so nothing to open.
+            if (button.Tag as string == "")
+                return;
             string path = Path.GetDirectoryName(button.Tag as string);
             // Only preview paths under the project folder are opened, so placeholder or symbol
             // images from /src do nothing.
@@ -480,7 +483,12 @@ namespace Wallpaper_Animator
             if (dialog.ShowDialog() == CommonFileDialogResult.Ok)
             {
                // The chosen folder is copied into the folder currently shown, keeping its name,
-               // and the grid is then rebuilt.
+               // and the grid is then rebuilt. A folder of that name there is left as it is.
+               if (Directory.Exists(path + "\\" + Path.GetFileName(dialog.FileName)))
+               {
+                   User32Dll.error("A project with this name already exists", false);
+                   return;
+               }
                FileManager.CopyDirectory(dialog.FileName, path+"\\"+Path.GetFileName(dialog.FileName));
                 loadWallpapers("", path);
             }

@@ -59,8 +59,8 @@ namespace Wallpaper_Animator
             // A 750 wide grid with 150 wide tiles gives 5 tiles per row.
             imagesPerRow = (int)Math.Floor(ImagePreview.Width / Overview.imageX);
             // Each row takes the tile height plus 50, less 12 overall; for example 12 folders in
-            // rows of 5 make 3 rows, so 3 * 200 - 12 = 588.
-            ImagePreview.Height = Math.Ceiling((double)folders.Length / imagesPerRow) * (Overview.imageY + 50) - 12;
+            // rows of 5 make 3 rows, so 3 * 200 - 12 = 588. With no folders the height is 0.
+            ImagePreview.Height = Math.Max(Math.Ceiling((double)folders.Length / imagesPerRow) * (Overview.imageY + 50) - 12, 0);
             // Rows are counted by tile height alone, so there are more grid rows than filled rows;
             // with a height of 588 that is 3 rows.
             numberOfRows = (int)Math.Floor(ImagePreview.Height / Overview.imageY);

@@ -41,6 +41,11 @@ namespace Wallpaper_Animator
                 catch { }
             } else
             {
+                // Without a config the page stays empty; a save after a main file is picked writes
+                // a new config with the folder's name and preview.
+                dict = new Dictionary<string, dynamic>();
+                projectName = Path.GetFileName(path);
+                previewFile = Overview.getImages(path);
                 return;
             }
 

@@ -64,8 +64,12 @@ namespace Wallpaper_Animator.Tests
         public void ImagesAndAudioAreUnpackedAndShadersFiltered()
         {
             byte[] sound = Encoding.ASCII.GetBytes("ID3 some audio");
+            // A name of over 255 bytes is read whole, so the entries after it still line up, and a
+            // file name of 52 characters keeps none of ".tex" when it is cut to 50.
+            string longName = new string('d', 250) + "/" + new string('l', 48) + ".tex";
             var files = new List<(string name, byte[] data)>
             {
+                (longName, texture(ImageFormat.Png)),
                 ("materials/picture.tex", texture(ImageFormat.Png)),
                 ("materials/photo.tex", texture(ImageFormat.Jpeg)),
                 ("sounds/music.mp3", sound),
@@ -83,7 +87,7 @@ namespace Wallpaper_Animator.Tests
             Directory.CreateDirectory(output);
             package.ExtractToLocation(output);
 
-            Assert.Equal(new[] { "music.mp3", "photo.jpeg", "picture.png" }, Directory.GetFiles(output).Select(Path.GetFileName).OrderBy(name => name));
+            Assert.Equal(new[] { new string('l', 48) + ".png", "music.mp3", "photo.jpeg", "picture.png" }, Directory.GetFiles(output).Select(Path.GetFileName).OrderBy(name => name));
             Assert.Equal(sound, File.ReadAllBytes(Path.Combine(output, "music.mp3")));
             foreach (string name in new[] { "photo.jpeg", "picture.png" })
             {

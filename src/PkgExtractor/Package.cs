@@ -17,17 +17,20 @@ namespace PkgExtractor
 
         public void ReadFromFile(string path)
         {
-            BinaryReader reader = new BinaryReader(File.OpenRead(path));
-            this.path = path;
-            int strLenght = reader.ReadInt32();
-            // The header string length must fit in the bytes that remain, so a corrupt length
-            // fails here instead of causing a huge read.
-            if (strLenght < 0 || strLenght > reader.BaseStream.Length - reader.BaseStream.Position)
-                throw new InvalidDataException("Invalid header length.");
-            Magic = Encoding.UTF8.GetString(reader.ReadBytes(strLenght));
+            // The reader closes the package file when done, whether the read succeeds or throws.
+            using (BinaryReader reader = new BinaryReader(File.OpenRead(path)))
+            {
+                this.path = path;
+                int strLenght = reader.ReadInt32();
+                // The header string length must fit in the bytes that remain, so a corrupt length
+                // fails here instead of causing a huge read.
+                if (strLenght < 0 || strLenght > reader.BaseStream.Length - reader.BaseStream.Position)
+                    throw new InvalidDataException("Invalid header length.");
+                Magic = Encoding.UTF8.GetString(reader.ReadBytes(strLenght));
 
-            GetEntriesFromFile(reader);
-            ReadDataFromFile(reader);
+                GetEntriesFromFile(reader);
+                ReadDataFromFile(reader);
+            }
         }
 
         private void GetEntriesFromFile(BinaryReader reader)
@@ -45,9 +48,10 @@ namespace PkgExtractor
                 if (strLength < 0)
                     throw new InvalidDataException("Invalid entry name length.");
 
-                // At most 255 bytes of an entry name are read.
-                if (strLength > 255)
-                    strLength = 255;
+                // The whole name is read, so the offset and length after it are read from the right
+                // place; like the header, a name longer than the bytes that remain is corrupt.
+                if (strLength > reader.BaseStream.Length - reader.BaseStream.Position)
+                    throw new InvalidDataException("Invalid entry name length.");
 
                 entry.path = Encoding.UTF8.GetString(reader.ReadBytes(strLength));
 
@@ -97,9 +101,10 @@ namespace PkgExtractor
                     if (!IsValidImage(img)) continue;
 
                     string newFilename = Path.GetFileName(entries[i].path);
-                    // The name is cut to 50 characters before the extension is swapped.
-                    if (newFilename.Length > 50) newFilename = newFilename.Substring(0, 50);
+                    // The extension is removed before the name is cut to 50 characters, so the cut
+                    // can't leave a part of it behind.
                     newFilename = newFilename.Replace(".tex", ""); //remove tex extension
+                    if (newFilename.Length > 50) newFilename = newFilename.Substring(0, 50);
                     newFilename += img.fileExtension;
                     File.WriteAllBytes(path + newFilename, img.data);
                 }

@@ -121,6 +121,11 @@ namespace Wallpaper_Animator.Playlist_Window
             {
                 User32Dll.error("Please add atleast 1 Project to your playlist", false);
             }
+            // The name becomes the file name, so it can't hold a character that a file name can't.
+            else if (playlistName.Text.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
+            {
+                User32Dll.error("Please specify a name without \\ / : * ? \" < > |", false);
+            }
             else
             {
                 paths = new List<string>();
@@ -186,7 +191,8 @@ namespace Wallpaper_Animator.Playlist_Window
             if (e.GetPosition(currentlyDragging).X > 110)
             {
                 int index = ContentPanel.Children.IndexOf(currentlyDragging);
-                if (index + 1 < ContentPanel.Children.Count)
+                // The "+" tile stays last, so a project tile never moves past it.
+                if (index + 2 < ContentPanel.Children.Count)
                 {
                     // The tile is removed before being reinserted so it is not in the panel twice.
                     // After removal, index + 1 is the slot just after the former neighbour.
