@@ -484,12 +484,13 @@ namespace Wallpaper_Animator
             {
                // The chosen folder is copied into the folder currently shown, keeping its name,
                // and the grid is then rebuilt. A folder of that name there is left as it is.
-               if (Directory.Exists(path + "\\" + Path.GetFileName(dialog.FileName)))
+               string destination = path + "\\" + Path.GetFileName(dialog.FileName);
+               if (Directory.Exists(destination))
                {
                    User32Dll.error("A project with this name already exists", false);
                    return;
                }
-               FileManager.CopyDirectory(dialog.FileName, path+"\\"+Path.GetFileName(dialog.FileName));
+               FileManager.CopyDirectory(dialog.FileName, destination);
                 loadWallpapers("", path);
             }
         }
