@@ -21,12 +21,12 @@ namespace PkgExtractor
             using (BinaryReader reader = new BinaryReader(File.OpenRead(path)))
             {
                 this.path = path;
-                int strLenght = reader.ReadInt32();
+                int strLength = reader.ReadInt32();
                 // The header string length must fit in the bytes that remain, so a corrupt length
                 // fails here instead of causing a huge read.
-                if (strLenght < 0 || strLenght > reader.BaseStream.Length - reader.BaseStream.Position)
+                if (strLength < 0 || strLength > reader.BaseStream.Length - reader.BaseStream.Position)
                     throw new InvalidDataException("Invalid header length.");
-                Magic = Encoding.UTF8.GetString(reader.ReadBytes(strLenght));
+                Magic = Encoding.UTF8.GetString(reader.ReadBytes(strLength));
 
                 GetEntriesFromFile(reader);
                 ReadDataFromFile(reader);
@@ -159,8 +159,8 @@ namespace PkgExtractor
             found = data.Locate(Encoding.ASCII.GetBytes("Exif"), 0, -1, 300);
             if (found.Length > 0)
             {
-                int err = Math.Max(found[0] - 100, 0);
-                int[] soi = data.Locate(new byte[] { 0xFF, 0xD8 }, err, -1, found[0]);
+                int searchStart = Math.Max(found[0] - 100, 0);
+                int[] soi = data.Locate(new byte[] { 0xFF, 0xD8 }, searchStart, -1, found[0]);
                 if (soi.Length > 0)
                 {
                     // The last start-of-image marker before the Exif tag is the one closest to it,
@@ -243,20 +243,20 @@ namespace PkgExtractor
         /// </summary>
         public void FilterAllShaders()
         {
-            string[] allFilesInTex = GetAllFiles();
+            string[] allFiles = GetAllFiles();
             List<Entry> entriesToDelete = new List<Entry>();
             // The index i lines up with entries only because GetAllFiles lists names in entry
             // order. Removal waits until after the loop so that this alignment holds throughout.
-            for (int i = 0; i < allFilesInTex.Length; i++)
+            for (int i = 0; i < allFiles.Length; i++)
             {
-                if (Path.GetExtension(allFilesInTex[i]) == ".tex")
+                if (Path.GetExtension(allFiles[i]) == ".tex")
                 {
                     // A texture is dropped when a .vert or .frag file with the same base name
                     // exists anywhere in the package.
-                    if (allFilesInTex.Contains(Path.GetFileNameWithoutExtension(allFilesInTex[i]) + ".vert") ||
-                        allFilesInTex.Contains(Path.GetFileNameWithoutExtension(allFilesInTex[i]) + ".frag"))
+                    if (allFiles.Contains(Path.GetFileNameWithoutExtension(allFiles[i]) + ".vert") ||
+                        allFiles.Contains(Path.GetFileNameWithoutExtension(allFiles[i]) + ".frag"))
                         entriesToDelete.Add(entries[i]);
-                    else if (allFilesInTex[i].Contains("_mask_"))
+                    else if (allFiles[i].Contains("_mask_"))
                     {
                         int[] found = entries[i].data.Locate(Encoding.ASCII.GetBytes("PNG"), 0, -1, 300);
                         if (found.Length > 0) entriesToDelete.Add(entries[i]);
