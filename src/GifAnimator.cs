@@ -27,7 +27,7 @@ namespace Wallpaper_Animator
         /// <summary>
         /// Each animator has its own timer, so Dispose stops only this animator's frames.
         /// </summary>
-        private System.Timers.Timer t;
+        private System.Timers.Timer timer;
 
         public GifAnimator(string pathToGifFile, System.Windows.Controls.Image imageRef,bool startAnimationAsap = true)
         {
@@ -46,7 +46,7 @@ namespace Wallpaper_Animator
             // 0x5100 is the GDI+ FrameDelay property. Its first two bytes are the first frame's
             // delay in hundredths of a second, so bytes 5 and 0 give 50 ms. That one delay is used
             // for every frame.
-            PropertyItem propItem = gifImg.GetPropertyItem(0x5100);//0x5100
+            PropertyItem propItem = gifImg.GetPropertyItem(0x5100);
             delay = ((propItem.Value[0] + propItem.Value[1] * 256))*10;
 
 
@@ -83,7 +83,7 @@ namespace Wallpaper_Animator
                 imageRef.Dispatcher.Invoke(new Action(()=> {
                     try
                     {
-                        imageRef.Source = (BitmapSource)ToBitmapImage(gifImg);
+                        imageRef.Source = ToBitmapImage(gifImg);
                     }
                     catch
                     {
@@ -129,19 +129,19 @@ namespace Wallpaper_Animator
         public void startAnimationThread()
         {
             // A timer from an earlier start is disposed, so it can't keep running unreachable.
-            t?.Dispose();
-            t = new System.Timers.Timer();
-            t.Elapsed+=new System.Timers.ElapsedEventHandler(animate);
+            timer?.Dispose();
+            timer = new System.Timers.Timer();
+            timer.Elapsed+=new System.Timers.ElapsedEventHandler(animate);
             // Timer does not accept an interval of 0, so a GIF with a delay of 0 is played at 100 ms a frame.
-            t.Interval = delay > 0 ? delay : 100;
-            t.Start();
+            timer.Interval = delay > 0 ? delay : 100;
+            timer.Start();
 
         }
 
         public void Dispose()
         {
             // Disposing the timer also stops it; an animator made without auto-start has none.
-            t?.Dispose();
+            timer?.Dispose();
             gifImg.Dispose();
         }
     }
