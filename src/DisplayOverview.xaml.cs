@@ -38,7 +38,7 @@ namespace Wallpaper_Animator
             imagesPerRow = (int) Math.Floor(DisplayPreview.Width / Overview.imageX);
             // Each row is a tile plus 50 pixels for the caption, and the update tile after the
             // displays is counted too. For example, 4 displays at 4 per row give 2 rows.
-            DisplayPreview.Height = Math.Ceiling((double)(DisplayInfo.numberOfDisplays + 1) / imagesPerRow) * (Overview.imageY + 50);
+            DisplayPreview.Height = Math.Ceiling((double)(DisplayInfo.numberOfDisplays + 1) / imagesPerRow) * (Overview.imageY + Overview.textSpaceSize);
             numberOfRows = (int)Math.Floor(DisplayPreview.Height / Overview.imageY);
 
             // numberOfRows is derived from imageY alone, so the grid can get more rows than tiles
@@ -93,7 +93,7 @@ namespace Wallpaper_Animator
                 // Button to select an image in the preview.
                 Button selector = new Button();
                 selector.Width = Overview.imageX;
-                selector.Height = Overview.imageY + 50;
+                selector.Height = Overview.imageY + Overview.textSpaceSize;
                 selector.Click += SelectElement;
                 // Opacity 0 hides the button while it still takes input over the full tile and
                 // caption height.
@@ -255,7 +255,7 @@ namespace Wallpaper_Animator
 
             Button button = new Button();
             button.Width = Overview.imageX;
-            button.Height = Overview.imageY + 50;
+            button.Height = Overview.imageY + Overview.textSpaceSize;
             button.Click += Update;
             button.Opacity = 0;
             button.VerticalAlignment = VerticalAlignment.Center;

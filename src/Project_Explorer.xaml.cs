@@ -60,7 +60,7 @@ namespace Wallpaper_Animator
             imagesPerRow = (int)Math.Floor(ImagePreview.Width / Overview.imageX);
             // Each row takes the tile height plus 50, less 12 overall; for example 12 folders in
             // rows of 5 make 3 rows, so 3 * 200 - 12 = 588. With no folders the height is 0.
-            ImagePreview.Height = Math.Max(Math.Ceiling((double)folders.Length / imagesPerRow) * (Overview.imageY + 50) - 12, 0);
+            ImagePreview.Height = Math.Max(Math.Ceiling((double)folders.Length / imagesPerRow) * (Overview.imageY + Overview.textSpaceSize) - 12, 0);
             // Rows are counted by tile height alone, so there are more grid rows than filled rows;
             // with a height of 588 that is 3 rows.
             numberOfRows = (int)Math.Floor(ImagePreview.Height / Overview.imageY);
@@ -124,9 +124,9 @@ namespace Wallpaper_Animator
 
 
                 // Scrolls to the row of the folder that was just left, with the same row height of
-                // imageY + 50 as above.
+                // imageY + textSpaceSize as above.
                 if (scrollIntoView!="" && projectName.Text.Equals(scrollIntoView))
-                    Scroller.ScrollToVerticalOffset((i/imagesPerRow)*(Overview.imageY+50));
+                    Scroller.ScrollToVerticalOffset((i/imagesPerRow)*(Overview.imageY+Overview.textSpaceSize));
             }
 
             //BackButton

@@ -27,7 +27,7 @@ namespace Wallpaper_Animator
         public static void msg(string message)
         {
             // A zero handle shows the box with no owner window.
-            msg(new IntPtr(0), message, "Message", MB_OK);
+            msg(IntPtr.Zero, message, "Message", MB_OK);
         }
 
         public static void msg(int message)

@@ -144,7 +144,7 @@ namespace Wallpaper_Animator
                 User32Dll.error("No (Video-/Image-)file specified yet.\n In order to function please specify one.", false, "The program run into an exception");
                 return;
             }
-            dict["Version"] = "0.2";
+            dict["Version"] = FileManager.Version;
             dict["Name"] = projectName;
             dict["Main File"] = mainFile;
             dict["Preview"] = previewFile;
