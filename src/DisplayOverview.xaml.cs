@@ -214,10 +214,10 @@ namespace Wallpaper_Animator
             int id = ((int) button.GetValue(Grid.RowProperty) * imagesPerRow) + (int) button.GetValue(Grid.ColumnProperty);
 
 
-            string iniPath = MainWindow.rootFolder + "/Display Data/Screen " + id + "/Screen" + id + ".json";
+            string screenFile = MainWindow.rootFolder + "/Display Data/Screen " + id + "/Screen" + id + ".json";
 
 
-            mainWindow.changeContentArea(new ViewSelectedScreen(mainWindow, iniPath), -1);
+            mainWindow.changeContentArea(new ViewSelectedScreen(mainWindow, screenFile), -1);
         }
 
         /*

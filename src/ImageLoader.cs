@@ -40,7 +40,7 @@ namespace Wallpaper_Animator
 
             grid = _grid;
             // The grid is expected to hold three children per path, with the image at index
-            // counter * 3 and its drag button at counter * 3 + 2.
+            // counter * 3 and its button at counter * 3 + 2.
             numberOfChildren = grid.Children.Count;
             paths = _paths;
             imagesPerRow = _imagesPerRow;
@@ -126,14 +126,14 @@ namespace Wallpaper_Animator
                 // DataContext.
                 if (imagePath.EndsWith(".gif"))
                 {
-                    Button dragButton = grid.Children[index + 2] as Button;
-                    dragButton.DataContext = new object[] { imagePath, index };
+                    Button button = grid.Children[index + 2] as Button;
+                    button.DataContext = new object[] { imagePath, index };
                     // A restarted load loads the same button again, so the handlers are removed
                     // first and never run twice.
-                    dragButton.MouseEnter -= AnimatePreview;
-                    dragButton.MouseLeave -= StopAnimatedPreview;
-                    dragButton.MouseEnter += AnimatePreview;
-                    dragButton.MouseLeave += StopAnimatedPreview;
+                    button.MouseEnter -= AnimatePreview;
+                    button.MouseLeave -= StopAnimatedPreview;
+                    button.MouseEnter += AnimatePreview;
+                    button.MouseLeave += StopAnimatedPreview;
                 }
 
             }
@@ -182,12 +182,12 @@ namespace Wallpaper_Animator
         private static void AnimatePreview(object sender, RoutedEventArgs e)
         {
             e.Handled = true;
-            Button dragButton = sender as Button;
-            string gifPath = (dragButton.DataContext as object[])[0] as string;
+            Button button = sender as Button;
+            string gifPath = (button.DataContext as object[])[0] as string;
             // Index 1 of the DataContext is the grid index of the preview image.
-            animator = new GifAnimator(gifPath, grid.Children[(int)(dragButton.DataContext as object[])[1]] as Image, true);
+            animator = new GifAnimator(gifPath, grid.Children[(int)(button.DataContext as object[])[1]] as Image, true);
             // Stops the animation if the button leaves the tree while hovered.
-            dragButton.Unloaded += StopAnimatedPreview;
+            button.Unloaded += StopAnimatedPreview;
         }
 
         /// <summary>

@@ -206,25 +206,25 @@ namespace Wallpaper_Animator
         {
             for (int i = 0; i < rows; i++)
             {
-                RowDefinition gridRow1 = new RowDefinition();
+                RowDefinition gridRow = new RowDefinition();
                 if (halfFirstRow && i==0)
                 {
                     // With halfFirstRow set, the first row gets 25 units of text space instead of
                     // textSpaceSize.
-                    gridRow1.Height = new GridLength(imageY+25);
+                    gridRow.Height = new GridLength(imageY+25);
                 }
                 else
                 {
-                    gridRow1.Height = new GridLength(imageY + textSpaceSize);
+                    gridRow.Height = new GridLength(imageY + textSpaceSize);
                 }
-                grid.RowDefinitions.Add(gridRow1);
+                grid.RowDefinitions.Add(gridRow);
             }
             for (int i = 0; i < columns; i++)
             {
-                ColumnDefinition gridCol1 = new ColumnDefinition();
+                ColumnDefinition gridColumn = new ColumnDefinition();
                 // Every column gets the same star weight, so the grid width is split evenly.
-                gridCol1.Width = new GridLength(grid.Width / columns, GridUnitType.Star);
-                grid.ColumnDefinitions.Add(gridCol1);
+                gridColumn.Width = new GridLength(grid.Width / columns, GridUnitType.Star);
+                grid.ColumnDefinitions.Add(gridColumn);
             }
         }
 
@@ -291,7 +291,7 @@ namespace Wallpaper_Animator
             filesList.AddRange(Directory.GetFiles(path, "*.webp"));
             filesList.AddRange(Directory.GetFiles(path, "*.gif"));
 
-            String path2 = "";
+            String previewPath = "";
             int preferGif = 0;
 
             if (filesList.Count > 0)
@@ -302,15 +302,15 @@ namespace Wallpaper_Animator
                     {
                         // The first file with "preview" in its name wins. A later gif replaces it,
                         // and only the first such gif counts.
-                        if (path2 == "")
+                        if (previewPath == "")
                         {
-                            path2 = FileManager.getRelativePath(filesList[i]);
+                            previewPath = FileManager.getRelativePath(filesList[i]);
                         }
                         else
                         {
                             if (filesList[i].EndsWith(".gif") && preferGif < 1)
                             {
-                                path2 = FileManager.getRelativePath(filesList[i]);
+                                previewPath = FileManager.getRelativePath(filesList[i]);
                                 preferGif = 1;
                             }
                         }
@@ -318,9 +318,9 @@ namespace Wallpaper_Animator
                     }               
                 }
             }
-            if (path2 != "")
+            if (previewPath != "")
             {
-                return path2;
+                return previewPath;
             }
             // With no matching image, the relative placeholder path is returned. Callers prepend
             // rootFolder.

@@ -159,11 +159,11 @@ namespace Wallpaper_Animator
 
         private void SelectElement(object sender, RoutedEventArgs e)
         {
-            Button img = sender as Button;
+            Button button = sender as Button;
             int imagesPerRow = (int)Math.Floor(ImagePreview.Width / Overview.imageX);
             // The folder is found again from the clicked button's row and column, so this mapping
             // must match the placement done in loadPreviews.
-            string clickedProjectFolder = folders[(int)img.GetValue(Grid.RowProperty) * imagesPerRow + (int)img.GetValue(Grid.ColumnProperty)];
+            string clickedProjectFolder = folders[(int)button.GetValue(Grid.RowProperty) * imagesPerRow + (int)button.GetValue(Grid.ColumnProperty)];
             ImageLoader.StopAnimatedPreview(null, null);
             CompletePath.Text = TrimPath(FileManager.getRelativePath(clickedProjectFolder));
 
