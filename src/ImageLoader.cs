@@ -155,12 +155,10 @@ namespace Wallpaper_Animator
                 timer.IsEnabled = false;
                 if (!restart)
                 {
-                    timer.IsEnabled = false;
                     if (animator != null)
                     {
                         animator.Dispose();
                         animator = null;
-                        timer = null;
                     }
                     timer = null;
                 }

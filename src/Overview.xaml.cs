@@ -345,8 +345,7 @@ namespace Wallpaper_Animator
             // The folder name is the part after the last backslash, so paths must use backslashes
             // as separators.
             String folderName = path.Substring(path.LastIndexOf("\\") + 1, path.Length - path.LastIndexOf("\\") - 1);
-            String MainFile = FileManager.SearchForAMainFile(path, false);
-            String preview = getImages(path);
+            FileManager.SearchForAMainFile(path, false);
             FileManager.createConfigFileForProject(path + "/config.json", folderName);
 
         }
