@@ -31,7 +31,7 @@ namespace Wallpaper_Animator
             // projectFolder is a path relative to the root, starting with a backslash, and the
             // other code joins the two by string concatenation.
             MainWindow.projectFolder = "\\Projects";
-            if (!Directory.Exists(MainWindow.projectFolder))
+            if (!Directory.Exists(MainWindow.rootFolder + MainWindow.projectFolder))
             {
                 Directory.CreateDirectory(MainWindow.rootFolder + MainWindow.projectFolder);
             }

@@ -17,10 +17,9 @@ namespace Wallpaper_Animator
 
         public MainWindow()
         {
-            // These statics are set before InitializeComponent, so contentArea still holds null
-            // here; the named ContentArea field is assigned only during InitializeComponent.
+            // These statics are set before InitializeComponent; contentArea is set after it,
+            // since the named ContentArea field is assigned only during InitializeComponent.
             PkgImageExtractor.mainWindow = this;
-            MainWindow.contentArea = ContentArea;
             FileManager.mainWindow = this;
             // Sets the root folder that preview and playlist paths are built from.
             FileManager.getRootFolder();
@@ -29,6 +28,7 @@ namespace Wallpaper_Animator
             TaskbarItemInfo = new System.Windows.Shell.TaskbarItemInfo();
 
             InitializeComponent();
+            MainWindow.contentArea = ContentArea;
             buttons = new Button[] { MainGrid.FindName("SettingsButton") as Button, MainGrid.FindName("DisplaysButton") as Button,  MainGrid.FindName("ProjectsButton") as Button };
 
             Loaded += OnLoad;
