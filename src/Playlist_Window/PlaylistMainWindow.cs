@@ -13,14 +13,14 @@ namespace Wallpaper_Animator.Playlist_Window
         /// The argument chooses the first page; any value other than the two shown leaves the
         /// window empty. ShowDialog blocks until the window closes.
         /// </summary>
-        public PlaylistMainWindow(String arg)
+        public PlaylistMainWindow(String page)
         {
             InitializeComponent();
-            if (arg == "Create New")
+            if (page == "Create New")
             {
                 ContentArea.Content = new ViewSelectedPlaylist(this);
             }
-            if (arg == "Overview")
+            if (page == "Overview")
             {
                 ContentArea.Content = new PlaylistOverview(this);
             }
