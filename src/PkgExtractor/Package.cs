@@ -45,12 +45,9 @@ namespace PkgExtractor
 
                 int strLength = reader.ReadInt32();
 
-                if (strLength < 0)
-                    throw new InvalidDataException("Invalid entry name length.");
-
                 // The whole name is read, so the offset and length after it are read from the right
                 // place; like the header, a name longer than the bytes that remain is corrupt.
-                if (strLength > reader.BaseStream.Length - reader.BaseStream.Position)
+                if (strLength < 0 || strLength > reader.BaseStream.Length - reader.BaseStream.Position)
                     throw new InvalidDataException("Invalid entry name length.");
 
                 entry.path = Encoding.UTF8.GetString(reader.ReadBytes(strLength));
