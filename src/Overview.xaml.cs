@@ -345,7 +345,6 @@ namespace Wallpaper_Animator
             // The folder name is the part after the last backslash, so paths must use backslashes
             // as separators.
             String folderName = path.Substring(path.LastIndexOf("\\") + 1, path.Length - path.LastIndexOf("\\") - 1);
-            FileManager.SearchForAMainFile(path, false);
             FileManager.createConfigFileForProject(path + "/config.json", folderName);
 
         }
